@@ -689,19 +689,19 @@ namespace JalvoRia.ExcelGridView
                     int top = GetRowPosition(rangeInfo.Row) - offsetY;
                     int right = GetColumnPosition(rangeInfo.Column + rangeInfo.Width) - offsetX;
                     int bottom = GetRowPosition(rangeInfo.Row + rangeInfo.Height) - offsetY;
-                    if (rangeInfo.LeftBorder != null)
+                    if (rangeInfo.LeftBorder != null && rangeInfo.LeftBorder.DrawPen != null)
                         g.DrawLine(rangeInfo.LeftBorder.DrawPen, left, top, left, bottom);
-                    if (rangeInfo.TopBorder != null)
+                    if (rangeInfo.TopBorder != null && rangeInfo.TopBorder.DrawPen != null)
                         g.DrawLine(rangeInfo.TopBorder.DrawPen, left, top, right, top);
-                    if (rangeInfo.RightBorder != null)
+                    if (rangeInfo.RightBorder != null && rangeInfo.RightBorder.DrawPen != null)
                         g.DrawLine(rangeInfo.RightBorder.DrawPen, right, top, right, bottom);
-                    if (rangeInfo.BottomBorder != null)
+                    if (rangeInfo.BottomBorder != null && rangeInfo.BottomBorder.DrawPen != null)
                         g.DrawLine(rangeInfo.BottomBorder.DrawPen, left, bottom, right, bottom);
-                    if (rangeInfo.DownBorder != null)
+                    if (rangeInfo.DownBorder != null && rangeInfo.DownBorder.DrawPen != null)
                         g.DrawLine(rangeInfo.DownBorder.DrawPen, left, top, right, bottom);
-                    if (rangeInfo.UpBorder != null)
+                    if (rangeInfo.UpBorder != null && rangeInfo.UpBorder.DrawPen != null)
                         g.DrawLine(rangeInfo.UpBorder.DrawPen, left, bottom, right, top);
-                    if (rangeInfo.HorizontalBorder != null)
+                    if (rangeInfo.HorizontalBorder != null && rangeInfo.HorizontalBorder.DrawPen != null)
                     {
                         for (int row = rangeInfo.Row + 1; row < rangeInfo.Row + rangeInfo.Height; row++)
                         {
@@ -709,7 +709,7 @@ namespace JalvoRia.ExcelGridView
                             g.DrawLine(rangeInfo.HorizontalBorder.DrawPen, left, y, right, y);
                         }
                     }
-                    if (rangeInfo.VerticalBorder != null)
+                    if (rangeInfo.VerticalBorder != null && rangeInfo.VerticalBorder.DrawPen != null)
                     {
                         for (int column = rangeInfo.Column + 1; column < rangeInfo.Column + rangeInfo.Width; column++)
                         {

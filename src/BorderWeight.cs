@@ -1,0 +1,10 @@
+namespace JalvoRia.ExcelGridView
+{
+    public enum BorderWeight
+    {
+        Hairline,
+        Thin,
+        Medium,
+        Thick
+    }
+}

@@ -1,0 +1,11 @@
+namespace JalvoRia.ExcelGridView
+{
+    public enum HAlign
+    {
+        Left,
+        Center,
+        Right,
+        Justify,
+        Distributed
+    }
+}

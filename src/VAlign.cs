@@ -1,0 +1,11 @@
+namespace JalvoRia.ExcelGridView
+{
+    public enum VAlign
+    {
+        Top,
+        Center,
+        Bottom,
+        Justify,
+        Distributed
+    }
+}
