@@ -221,6 +221,25 @@ namespace JalvoRia.ExcelGridView.Tests
         }
 
         [Fact]
+        public void SizesSetInAnyOrderAreLaidOutWithTheDefaultsBetween()
+        {
+            TestGrid grid = new TestGrid();
+            grid.SetColumnWidthInfo(3, 20);
+            grid.SetColumnWidthInfo(1, 100);
+            grid.SetColumnWidthInfo(1, 150);
+            grid.SetRowHeightInfo(0, 50);
+            grid.ReflectLayout();
+
+            // Columns start at 0, 71, 221, 292 and 312; rows at 0, 50 and 74.
+            grid.Down(new Point(38 + 215, 24 + 45));
+            Assert.Equal(new Point(1, 0), grid.ActiveCellPoint);
+            grid.Down(new Point(38 + 300, 24 + 60));
+            Assert.Equal(new Point(3, 1), grid.ActiveCellPoint);
+            grid.Down(new Point(38 + 315, 24 + 80));
+            Assert.Equal(new Point(4, 2), grid.ActiveCellPoint);
+        }
+
+        [Fact]
         public void SelectsFromCode()
         {
             ExcelGridView grid = new ExcelGridView();
