@@ -51,8 +51,6 @@ namespace VBReport
 
             int lastColumn = -1;
             int lastRow = sheet.LastRowNum;
-            foreach (IRow row in sheet)
-                lastColumn = Math.Max(lastColumn, row.LastCellNum - 1);
             if (sheet.NumMergedRegions > 0)
             {
                 data.mergeRectArray = new List<Rectangle>();
@@ -63,16 +61,6 @@ namespace VBReport
                     lastRow = Math.Max(lastRow, range.LastRow);
                 }
                 data.mergeRectArray.Sort((a, b) => a.Y != b.Y ? a.Y - b.Y : a.X - b.X);
-            }
-            data.cellWidth = new int[lastColumn + 1];
-            for (int column = 0; column <= lastColumn; column++)
-                data.cellWidth[column] = sheet.IsColumnHidden(column) ? 0 : (int)Math.Round(sheet.GetColumnWidthInPixels(column) * DpiX / 96);
-            data.cellHeight = new int[lastRow + 1];
-            for (int rowIndex = 0; rowIndex <= lastRow; rowIndex++)
-            {
-                IRow row = sheet.GetRow(rowIndex);
-                float points = row == null ? sheet.DefaultRowHeightInPoints : row.HeightInPoints;
-                data.cellHeight[rowIndex] = row != null && row.ZeroHeight ? 0 : (int)Math.Round(points * DpiY / 72);
             }
 
             DataFormatter formatter = new DataFormatter();
@@ -102,6 +90,17 @@ namespace VBReport
                     }
                     data.cellData.Add(cellData);
                 }
+                lastColumn = Math.Max(lastColumn, row.LastCellNum - 1);
+            }
+            data.cellWidth = new int[lastColumn + 1];
+            for (int column = 0; column <= lastColumn; column++)
+                data.cellWidth[column] = sheet.IsColumnHidden(column) ? 0 : (int)Math.Round(sheet.GetColumnWidthInPixels(column) * DpiX / 96);
+            data.cellHeight = new int[lastRow + 1];
+            for (int rowIndex = 0; rowIndex <= lastRow; rowIndex++)
+            {
+                IRow row = sheet.GetRow(rowIndex);
+                float points = row == null ? sheet.DefaultRowHeightInPoints : row.HeightInPoints;
+                data.cellHeight[rowIndex] = row != null && row.ZeroHeight ? 0 : (int)Math.Round(points * DpiY / 72);
             }
             ViewData.Add(data);
             return ViewData.Count;
