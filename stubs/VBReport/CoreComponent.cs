@@ -11,7 +11,6 @@ namespace VBReport
 
     public class CoreComponent
     {
-        private string fileName;
         internal IWorkbook Book;
 
         public ExcelFileType ExcelFileType { get; set; }
@@ -24,7 +23,6 @@ namespace VBReport
 
         public void OpenBook(string fileName, string password)
         {
-            this.fileName = fileName;
             using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 Book = ExcelFileType == ExcelFileType.Xls ? (IWorkbook)new HSSFWorkbook(stream) : new XSSFWorkbook(stream);
         }
@@ -48,9 +46,6 @@ namespace VBReport
 
         public void CloseBook(bool save)
         {
-            if (save)
-                using (FileStream stream = File.Create(fileName))
-                    Book.Write(stream, false);
             Book.Close();
         }
     }
