@@ -87,6 +87,7 @@ namespace JalvoRia.ExcelGridView
                     break;
                 // With no line style DrawPen is null, so drawing code has to check it before use.
                 case LineStyle.LineStyleNone:
+                    drawPen.Dispose();
                     drawPen = null;
                     break;
                 case LineStyle.SlantDashDot:

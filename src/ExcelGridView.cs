@@ -315,27 +315,30 @@ namespace JalvoRia.ExcelGridView
             {
                 if (clipRect.Left < leftWidth)
                 {
-                    g.Clip = new Region(allSelectRect);
+                    g.SetClip(allSelectRect);
                     drawAllSelect(g);
                 }
                 if (clipRect.Right > leftWidth && clipRect.Left < dataRect.Right)
                 {
-                    g.Clip = new Region(columnNumberRect);
+                    g.SetClip(columnNumberRect);
                     drawColumnNumber(g, Rectangle.Intersect(clipRect, columnNumberRect));
                 }
                 if (clipRect.Right > dataRect.Right)
+                {
+                    g.SetClip(topRightSpaceRect);
                     g.FillRectangle(spaceBrush, topRightSpaceRect);
+                }
             }
             if (clipRect.Bottom > headerHeight)
             {
                 if (clipRect.Left < leftWidth)
                 {
-                    g.Clip = new Region(rowNumberRect);
+                    g.SetClip(rowNumberRect);
                     drawRowNumber(g, Rectangle.Intersect(clipRect, rowNumberRect));
                 }
                 if (clipRect.Right > leftWidth)
                 {
-                    g.Clip = new Region(dataRect);
+                    g.SetClip(dataRect);
                     drawData(g, Rectangle.Intersect(clipRect, dataRect));
                 }
             }
@@ -1172,9 +1175,9 @@ namespace JalvoRia.ExcelGridView
             }
             VBReport.CoreComponent objCoreComponent = new VBReport.CoreComponent();
             string fileExtension = System.IO.Path.GetExtension(excelFileName);
-            // ".xls" selects the xls reader. ".xlsx" does not match, because the comparison runs
-            // over the extension's length, so it falls through to xlsx.
-            if (string.Compare(fileExtension, 0, ".xls", 0, fileExtension.Length, false) == 0)
+            // ".xls" selects the xls reader in any letter case. ".xlsx" does not match, because the
+            // comparison runs over the extension's length, so it falls through to xlsx.
+            if (string.Compare(fileExtension, 0, ".xls", 0, fileExtension.Length, true) == 0)
                 objCoreComponent.ExcelFileType = VBReport.ExcelFileType.Xls;
             else
                 objCoreComponent.ExcelFileType = VBReport.ExcelFileType.Xlsx;
@@ -1211,7 +1214,10 @@ namespace JalvoRia.ExcelGridView
             // On this return and the one below, the grid keeps what it showed before, because
             // InitExcelGridView has not yet run.
             if(sheetCount == 0)
+            {
+                objCoreComponent.CloseBook(false);
                 return;
+            }
             List<VBReport.PageData> pageList = null;
             VBReport.ViewData objViewData = null;
             for (i = 0; i < sheetCount; i++)
@@ -1225,9 +1231,14 @@ namespace JalvoRia.ExcelGridView
                 }
             }
             if (objViewData == null)
+            {
+                objCoreComponent.CloseBook(false);
                 return;
+            }
             objCoreComponent.GetVarNames();
             InitExcelGridView();
+            sheetName = objViewData.sheetName;
+            sheetNo = objCoreComponent.SheetNo;
             // Width and Height here hold the last column and row index, not a count. Example: 10
             // column widths give Width 9. The loops below therefore use <=.
             Rectangle selectRect = new Rectangle(0, 0, objViewData.cellWidth.Length - 1, objViewData.cellHeight.Length - 1);
@@ -1386,7 +1397,8 @@ namespace JalvoRia.ExcelGridView
                             {
                                 bitmap = dicPattern[key];
                             }
-                            backBrush = new TextureBrush(bitmap);
+                            if (bitmap != null)
+                                backBrush = new TextureBrush(bitmap);
                         }
                     }
                     //------------------------------

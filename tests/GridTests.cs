@@ -36,7 +36,7 @@ namespace JalvoRia.ExcelGridView.Tests
     {
         static TestGrid Load(IWorkbook book, bool xls, string sheetName)
         {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + (xls ? ".xls" : ".xlsx"));
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + (xls ? ".XLS" : ".xlsx"));
             using (FileStream stream = File.Create(path))
                 book.Write(stream, false);
             TestGrid grid = new TestGrid();
@@ -103,6 +103,7 @@ namespace JalvoRia.ExcelGridView.Tests
 
             TestGrid grid = Load(book, xls, "Data");
 
+            Assert.Equal("Data", grid.SheetName);
             Assert.DoesNotContain(grid.CellInfoList, x => x.Text == "first");
             CellInfo hello = grid.CellInfoList.Find(x => x.Text == "Hello");
             Assert.Equal(new Point(0, 0), new Point(hello.Column, hello.Row));
