@@ -1284,7 +1284,7 @@ namespace JalvoRia.ExcelGridView
             VBReport.CellAttrInfo cellAttrInfo, prevCellAttrInfo;
             cellAttrInfo = new VBReport.CellAttrInfo();
             prevCellAttrInfo = new VBReport.CellAttrInfo();
-            bool prevCellEmpty = false;
+            bool hasPrevCell = false;
             //Pattern
             int cellCount = objViewData.cellData.Count;
             Dictionary<string, Bitmap> dicPattern = new Dictionary<string, Bitmap>();
@@ -1355,8 +1355,8 @@ namespace JalvoRia.ExcelGridView
                     Border topBorder = null;
                     Border rightBorder = null;
                     Border bottomBorder = null;
-                    Border diagonal = null;
-                    Border diagonal2 = null;
+                    Border downBorder = null;
+                    Border upBorder = null;
 
                     //Cell-CLR
                     //------------------------------
@@ -1433,21 +1433,21 @@ namespace JalvoRia.ExcelGridView
                         // rows, ends in the column just before this one, is in a visible column
                         // and has a right border of the same style. That line is then drawn only
                         // once.
-                        bool drawGrid = true;
-                        if (prevCellEmpty)
+                        bool drawLeftBorder = true;
+                        if (hasPrevCell)
                         {
                             //Previous Cell
-                            VBReport.CellData cellData2 = objViewData.cellData[i - 1];
-                            if (cellData.start.Y == cellData2.start.Y &&
-                                 cellData.start.Height == cellData2.start.Height &&
-                                 cellData.start.X - 1 == cellData2.start.Width &&
-                                 objViewData.cellWidth[cellData2.start.X] != 0 &&
+                            VBReport.CellData prevCellData = objViewData.cellData[i - 1];
+                            if (cellData.start.Y == prevCellData.start.Y &&
+                                 cellData.start.Height == prevCellData.start.Height &&
+                                 cellData.start.X - 1 == prevCellData.start.Width &&
+                                 objViewData.cellWidth[prevCellData.start.X] != 0 &&
                                  prevCellAttrInfo.dgRight == cellAttrInfo.dgLeft)
                             {
-                                drawGrid = false;
+                                drawLeftBorder = false;
                             }
                         }
-                        if (drawGrid)
+                        if (drawLeftBorder)
                         {
                             leftBorder = new Border(GetLineStyle(cellAttrInfo.dgLeft),
                                                               GetBorderWeight(cellAttrInfo.dgLeft),
@@ -1472,12 +1472,12 @@ namespace JalvoRia.ExcelGridView
                     }
                     if (cellAttrInfo.dgDiag > 0)
                     {
-                        // Diagonal flags: 0x1 and 0x2 each set one diagonal. 0x3 sets both to the
-                        // same Border object.
+                        // Diagonal flags: 0x1 sets the down diagonal and 0x2 the up one. 0x3 sets
+                        // both to the same Border object.
                         switch (cellAttrInfo.grbitDiag)
                         {
                             case 0x1:
-                                diagonal = new Border(GetLineStyle(cellAttrInfo.dgDiag),
+                                downBorder = new Border(GetLineStyle(cellAttrInfo.dgDiag),
                                                                  GetBorderWeight(cellAttrInfo.dgDiag),
                                                                  (objDocument.ExcelFileType == VBReport.ExcelFileType.Xls
                                                                           ? objDocument.GetPalette(cellAttrInfo.icvDiag)
@@ -1487,7 +1487,7 @@ namespace JalvoRia.ExcelGridView
                                                                         ));
                                 break;
                             case 0x2:
-                                diagonal2 = new Border(GetLineStyle(cellAttrInfo.dgDiag),
+                                upBorder = new Border(GetLineStyle(cellAttrInfo.dgDiag),
                                                                  GetBorderWeight(cellAttrInfo.dgDiag),
                                                                  (objDocument.ExcelFileType == VBReport.ExcelFileType.Xls
                                                                           ? objDocument.GetPalette(cellAttrInfo.icvDiag)
@@ -1497,7 +1497,7 @@ namespace JalvoRia.ExcelGridView
                                                                         ));
                                 break;
                             case 0x3:
-                                diagonal = diagonal2 = new Border(GetLineStyle(cellAttrInfo.dgDiag),
+                                downBorder = upBorder = new Border(GetLineStyle(cellAttrInfo.dgDiag),
                                                                                GetBorderWeight(cellAttrInfo.dgDiag),
                                                                                (objDocument.ExcelFileType == VBReport.ExcelFileType.Xls
                                                                                      ? objDocument.GetPalette(cellAttrInfo.icvDiag)
@@ -1530,10 +1530,10 @@ namespace JalvoRia.ExcelGridView
                     }
                     RangeInfoList.Add(new RangeInfo(cellData.start.X, cellData.start.Y, colspan, rowspan,
                                                                 backBrush, leftBorder, topBorder, rightBorder,
-                                                                bottomBorder, diagonal, diagonal2, null, null));
+                                                                bottomBorder, downBorder, upBorder, null, null));
                     //------------------------------
                     prevCellAttrInfo = cellAttrInfo;
-                    prevCellEmpty = true;
+                    hasPrevCell = true;
 
                     //Read VALUE
                     //------------------------------
