@@ -1199,7 +1199,6 @@ namespace JalvoRia.ExcelGridView
             VBReport.View objView = new VBReport.View();
             objView.SetDpi(96, 96);
             objView.Document = objDocument;
-            sheetCount = 0;
             if (objDocument.ExcelFileType == VBReport.ExcelFileType.Xlsx)
             {
                 sheetName = objCoreComponent.XlsxCore.SheetName;/////// xlsx
@@ -1244,13 +1243,11 @@ namespace JalvoRia.ExcelGridView
             Rectangle selectRect = new Rectangle(0, 0, objViewData.cellWidth.Length - 1, objViewData.cellHeight.Length - 1);
             for (int x = selectRect.X; x <= selectRect.Width; x++)
             {
-                int width = objViewData.cellWidth[x];
-                this.SetColumnWidthInfo(x, width);
+                SetColumnWidthInfo(x, objViewData.cellWidth[x]);
             }
             for (int y = selectRect.Y; y <= selectRect.Height; y++)
             {
-                int height = objViewData.cellHeight[y];
-                this.SetRowHeightInfo(y, height);
+                SetRowHeightInfo(y, objViewData.cellHeight[y]);
             }
             mergeRectArray = null;
             if (objViewData.mergeRectArray != null)
@@ -1264,20 +1261,20 @@ namespace JalvoRia.ExcelGridView
                     // selectRect origin.
                     if (rect.X <= selectRect.Width && rect.Y <= selectRect.Height && rect.Width >= selectRect.X && rect.Height >= selectRect.Y)
                     {
-                        Rectangle rect2 = new Rectangle(rect.X, rect.Y, rect.Width, rect.Height);
-                        if (rect2.X < selectRect.X)
-                            rect2.X = selectRect.X;
-                        if (rect2.Y < selectRect.Y)
-                            rect2.Y = selectRect.Y;
-                        if (rect2.Width > selectRect.Width)
-                            rect2.Width = selectRect.Width;
-                        if (rect2.Height > selectRect.Height)
-                            rect2.Height = selectRect.Height;
-                        rect2.X -= selectRect.X;
-                        rect2.Width -= selectRect.X;
-                        rect2.Y -= selectRect.Y;
-                        rect2.Height -= selectRect.Y;
-                        mergeRectArray.Add(rect2);
+                        Rectangle clippedRect = rect;
+                        if (clippedRect.X < selectRect.X)
+                            clippedRect.X = selectRect.X;
+                        if (clippedRect.Y < selectRect.Y)
+                            clippedRect.Y = selectRect.Y;
+                        if (clippedRect.Width > selectRect.Width)
+                            clippedRect.Width = selectRect.Width;
+                        if (clippedRect.Height > selectRect.Height)
+                            clippedRect.Height = selectRect.Height;
+                        clippedRect.X -= selectRect.X;
+                        clippedRect.Width -= selectRect.X;
+                        clippedRect.Y -= selectRect.Y;
+                        clippedRect.Height -= selectRect.Y;
+                        mergeRectArray.Add(clippedRect);
                     }
                 }
             }
